@@ -54,6 +54,16 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
             SerializationInfo info,
             StreamingContext context ) : base( info, context )
         {
+            m_serverErrorCode = (LanShareError)info.GetInt32( "LanShareError" );
+        }
+
+        /// <summary>
+        /// Keeps the error code when the exception crosses to a remote client.
+        /// </summary>
+        public override void GetObjectData( SerializationInfo info, StreamingContext context )
+        {
+            base.GetObjectData( info, context );
+            info.AddValue( "LanShareError", (int)m_serverErrorCode );
         }
 
     }

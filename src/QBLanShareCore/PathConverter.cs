@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 
 namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
 {
@@ -109,6 +110,10 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
                 localPath.Append(uncPath);
                 return StatusCode.Success;
             }
+
+			// Mono reads a UNC path as a Unix one and gives "/" as its root, so the \\hostname\share
+			// root is taken from the path itself.
+			rootPath = Regex.Match(uncPath, @"^\\\\[^\\]+\\[^\\]+").Value;
 
 			// Extract the share name. (e.g. \\hostname\share\ => share)
 			int lastSlash				= rootPath.LastIndexOf("\\");

@@ -423,6 +423,16 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
         }
 
         /// <summary>
+        /// This function returns the name of the read-only server that the metadata
+        /// connection reaches.
+        /// </summary>
+        /// <returns>the metadata server name</returns>
+        public static string GetMetaDataServerName()
+        {
+            return DBServer.GetServerName(ServerType.ReadOnlyServer, ServerHostingMode.PersonalServerMode);
+        }
+
+        /// <summary>
         /// This function returns the short file name of a 
         /// file path given. 
         /// </summary>
