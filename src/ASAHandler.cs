@@ -45,7 +45,16 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
         {
             AsaConnection conn = new AsaConnection();
             conn.ConnectionString = connectionString;
-            conn.Open();
+            try
+            {
+                conn.Open();
+            }
+            catch
+            {
+                // A connection that did not open is released before the error goes on.
+                conn.Dispose();
+                throw;
+            }
             return conn;
         }
 
@@ -120,16 +129,19 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
             // the start succeeds, is repaired or throws.
             DBServer.StartServer(ServerType.UtilityDBServer, ServerHostingMode.PersonalServerMode, null);
             string conStr = string.Format("ENG={0};UID={1};PWD={2};DBN={3};AutoStart=NO;POOLING=FALSE", DBServer.GetServerName(ServerType.UtilityDBServer, ServerHostingMode.PersonalServerMode), "DBA", "<DBA_PASSWORD>", "UTILITY_DB");
-            // Opened before the try, so a failed connection throws without reaching the finally
-            // block.
-            AsaConnection conn = GetServerConnection(conStr);
+            // An empty connection is created here so that the finally block always has something
+            // to close, even when connecting to the utility server throws.
+            AsaConnection conn = new AsaConnection();
             try
             {
+                conn = GetServerConnection(conStr);
                 string obfuscatedConStr = QBLanShareCore.Utilities.ObfuscateConnectionString(conStr);
                 Logger.Log(SpcfLevel.Debug, string.Format("Successfully connected to the UtilityDBServer with connection string {0}", obfuscatedConStr));
-                AsaCommand credCreateCommand = new AsaCommand(handlingCommand, conn);
-                Logger.Log(SpcfLevel.Info, string.Format("Executing the -82 handling command on the file {0}", fileNameWithPath));
-                credCreateCommand.ExecuteNonQuery();
+                using (AsaCommand credCreateCommand = new AsaCommand(handlingCommand, conn))
+                {
+                    Logger.Log(SpcfLevel.Info, string.Format("Executing the -82 handling command on the file {0}", fileNameWithPath));
+                    credCreateCommand.ExecuteNonQuery();
+                }
             }
             catch (AsaException ex)
             {

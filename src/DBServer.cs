@@ -51,7 +51,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 
 		// Recovery Server Names
 		private const string RECOVERY_SERVER_NAME					= "QB_RecoveryServer_{0}";
-		private const string RECOVERY_SERVER_NAME_2					= "QB_RecoveryServer_{0}";
+		private const string RECOVERY_SERVER_NAME_2					= "QB_RecoveryServer2_{0}";
 
 		// Utility DB Server Name
 		private const string UTILITYDB_SERVER_NAME					= "QB_UtilityDBServer_{0}";
@@ -64,9 +64,9 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 		// Server Startup Constants
 
 		// DB Server Startup argument strings
-		private const string NETWORK_SERVER_CONN_STRING	=	"{0} -n {1} -gd ALL -gk ALL -gu ALL -gp {2}  -ch {3} -c {4}M -ti 0 -oe {5} -x tcpip(BroadcastListener=NO;port={6})  -ec simple -ct-";
+		private const string NETWORK_SERVER_CONN_STRING	=	"{0} -n {1} -gd ALL -gk ALL -gu ALL -gp {2}  -ch {3}M -c {4}M -ti 0 -oe {5} -x tcpip(BroadcastListener=NO;port={6})  -ec simple -ct-";
 		
-		private const string PERSONAL_SERVER_CONN_STRING =	"{0} -n {1} -gd ALL -gk ALL -gu ALL -gp {2}  -ch {3} -c {4}M -ti 0 -oe {5} -x none -ct-";
+		private const string PERSONAL_SERVER_CONN_STRING =	"{0} -n {1} -gd ALL -gk ALL -gu ALL -gp {2}  -ch {3}M -c {4}M -ti 0 -oe {5} -x none -ct-";
 
 		// Server connect string - startup with db file
 		private const string START_SERVER_WITH_FILE_CONN_STRING  = "UID={0};PWD={1};AutoStop=NO;StartLine={2};DBF={3};ENG={4};POOLING=FALSE";
@@ -183,7 +183,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 		private const string INI_KEY_VALUE_OFF						= "OFF";
 
 		// DBServer INI file section
-		private const string DBSERVER_INI_SECTION					= "DATABASE_SERVER";
+		internal const string DBSERVER_INI_SECTION					= "DATABASE_SERVER";
 
 		// DB Server logging
 		private const string DBSERVER_INI_KEY_SERVER_LOGGING		= "DBServerLogging";
@@ -201,7 +201,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 		private const string DBSERVER_INI_KEY_LIVENESS_TIMEOUT		= "LivenessTimeout";		
 		
 		// Server port number
-		private const string DBSERVER_INI_KEY_PORT					= "PortNumber";
+		internal const string DBSERVER_INI_KEY_PORT					= "PortNumber";
 
 		//Max Ping Attempt settings
 		private const string DBSERVER_INI_KEY_PING_RETRY_ATTEMPTS	= "MaxPingRetryAttempts";
@@ -375,9 +375,9 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 		private static void StartServerProcessWithoutADONET(String startupString, DBServerParameters serverInfo, String fileNameWithPath)
 		{		
 			// Server executable
-			String[] startStrings = Regex.Split(startupString, SERVER_STARTUP_STRING_DELIMITER);
-			// The launch string is split on "-n" and only the first two pieces are used. If the
-			// executable path contains "-n", the split lands in the wrong place.
+			// The launch string is split once, at the first " -n ", so a "-n" in a host name or a
+			// log path stays in the arguments.
+			String[] startStrings = startupString.Split(new String[] { " " + SERVER_STARTUP_STRING_DELIMITER + " " }, 2, StringSplitOptions.None);
 			String serverExecutableString = startStrings[0];
 			// The "-n" that the split removed is put back, so the arguments start with the engine
 			// name switch again.
@@ -386,9 +386,10 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 			Logger.Log(SpcfLevel.Info, 
 				"Trying to start " + serverInfo.serverType.ToString() + " withouth ADO.NET with startup string " + startupString);
 
-			// The process handle is not waited on. Whether the server is up is decided only by
-			// pinging it.
+			// The process handle is not waited on, and is released at once. Whether the server is
+			// up is decided only by pinging it.
 			Process DBServerProcess = Process.Start(serverExecutableString, serverStartupString);
+			DBServerProcess.Dispose();
 			// The wait is at least 22 pings one second apart, about 22 seconds. The ini file can
 			// only make it longer.
 			int maxPingRetryAttempt = GetMaxPingRetryAttemptValue();
@@ -473,12 +474,11 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 				}
 				else if (serverInfo.serverHostingMode == ServerHostingMode.NetworkServerMode)
 				{
-					// A network ping always goes to this machine's host name on the compiled
-					// SERVER_PORT, not on the port read from the ini file. With a custom
-					// PortNumber, this ping may not reach the server.
+					// A network ping goes to this machine's host name on the server's port: the
+					// PortNumber from the ini file, or else SERVER_PORT.
 					connectString = String.Format(PING_NW_SERVER_WITHOUT_FILE_CONN_STRING, serverInfo.serverName,
 												UTILITYDB_USERNAME, GenerateUtilDBPassword(serverInfo.serverHostingMode), 
-												UTILITYDB_DSN, SERVER_TIMEOUT, Dns.GetHostName(), SERVER_PORT);
+												UTILITYDB_DSN, SERVER_TIMEOUT, Dns.GetHostName(), serverInfo.portNumber);
 				}
 				else
 				{
@@ -634,9 +634,9 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 			if (mode == ServerHostingMode.NetworkServerMode)
 			{
 				// A network stop uses a newly generated password. This has to match what the
-				// running server accepts for the utility database.
+				// running server accepts for the utility database. It goes to the server's port.
 				connectString = String.Format(STOP_NETWORK_SERVER_CONN_STRING, UTILITYDB_USERNAME,
-					GenerateUtilDBPassword(mode), UTILITYDB_DSN, serverName, SERVER_TIMEOUT, Dns.GetHostName(), SERVER_PORT);
+					GenerateUtilDBPassword(mode), UTILITYDB_DSN, serverName, SERVER_TIMEOUT, Dns.GetHostName(), GetPrimaryServerParameters(mode).portNumber);
 			}
 			else if (mode == ServerHostingMode.PersonalServerMode)
 			{
@@ -655,10 +655,12 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 				"Attempting to stop " + serverType.ToString() + " with connect string " + obfuscatedString);
 			try
 			{
-				// Executing STOP ENGINE ends the server, so the connection is not closed here.
-				AsaConnection conn = ASAHandler.GetServerConnection(connectString);
-				AsaCommand stopServerCmd = new AsaCommand(STOP_SERVER_COMMAND, conn);
-				stopServerCmd.ExecuteNonQuery();
+				// Executing STOP ENGINE ends the server; the connection and command are released after it.
+				using (AsaConnection conn = ASAHandler.GetServerConnection(connectString))
+				using (AsaCommand stopServerCmd = new AsaCommand(STOP_SERVER_COMMAND, conn))
+				{
+					stopServerCmd.ExecuteNonQuery();
+				}
 			}
 			catch (AsaException Ex)
 			{
@@ -873,9 +875,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 					serverName = GetPersonalServerName(READONLY_SERVER_NAME, READONLY_SERVER_NAME_2);
 					break;
 				case ServerType.MissingLogFileRecoveryServer:
-					// Both recovery name constants hold the same format string, and this call
-					// passes the first one twice, so the recovery server name never changes.
-					serverName = GetPersonalServerName(RECOVERY_SERVER_NAME, RECOVERY_SERVER_NAME);
+					serverName = GetPersonalServerName(RECOVERY_SERVER_NAME, RECOVERY_SERVER_NAME_2);
 					break;
 				case ServerType.UtilityDBServer:
 					serverName = GetPersonalServerName(UTILITYDB_SERVER_NAME, UTILITYDB_SERVER_NAME_2);
@@ -914,9 +914,8 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 			// For example, PERSONAL_SERVER_NAME with lava version 17 becomes "QB_LocalServer_17".
 			serverName = String.Format(serverName1, new Object[]{LAVA_VERSION_NUM});
 
-			// The machine's host name is compared with the raw format string, braces included, not
-			// with the formatted name.
-			if (Dns.GetHostName() == serverName1)
+			// A machine whose host name is the formatted name gets the second name.
+			if (Dns.GetHostName() == serverName)
 			{
 				serverName = String.Format(serverName2, LAVA_VERSION_NUM);
 			}
@@ -1035,7 +1034,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 			if (serverInfo.serverHostingMode == ServerHostingMode.NetworkServerMode)
 			{
 				// The -ch switch gets the maximum cache size and -c the minimum. For example,
-				// primary sizes of 64 and 128 give "-ch 128 -c 64M".
+				// primary sizes of 64 and 128 give "-ch 128M -c 64M".
 				serverLauncherString = String.Format(NETWORK_SERVER_CONN_STRING, 
 				    serverInfo.serverPath, serverInfo.serverName, serverInfo.pageSize,
 				    serverInfo.maxCacheSizeMB, serverInfo.minCacheSizeMB, 

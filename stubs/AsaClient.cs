@@ -2,7 +2,7 @@
 // serves: only the members that the project calls. It talks to the stand-in server (stubs/QBDBMgr)
 // over loopback TCP, one line a request (the connection string, then each statement), each answered
 // by "0" or by "SQLCODE message". A server is found by its name through the port it records in the
-// temp folder.
+// temp folder; a connection whose COMMLINKS names a TCP port finds only a server that listens on it.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -11,6 +11,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace iAnywhere.Data.AsaClient
@@ -60,7 +61,9 @@ namespace iAnywhere.Data.AsaClient
         {
             Dictionary<string, string> parameters = ParseConnectionString(ConnectionString);
             string serverName = GetParameter(parameters, "ENG") ?? GetParameter(parameters, "ServerName");
-            TcpClient client = FindServer(serverName);
+            Match tcpPort = Regex.Match(GetParameter(parameters, "COMMLINKS") ?? "", @"PORT=(\d+)", RegexOptions.IgnoreCase);
+            string networkPort = tcpPort.Success ? tcpPort.Groups[1].Value : null;
+            TcpClient client = FindServer(serverName, networkPort);
             if (client == null)
             {
                 string startLine = GetParameter(parameters, "StartLine");
@@ -73,7 +76,7 @@ namespace iAnywhere.Data.AsaClient
                 for (Stopwatch waited = Stopwatch.StartNew(); client == null && waited.ElapsedMilliseconds < SERVER_START_WAIT_MS; )
                 {
                     Thread.Sleep(100);
-                    client = FindServer(serverName);
+                    client = FindServer(serverName, networkPort);
                 }
                 if (client == null)
                 {
@@ -127,7 +130,8 @@ namespace iAnywhere.Data.AsaClient
         }
 
         /// <summary>
-        /// The file in the temp folder that holds the port of the server of this name.
+        /// The file in the temp folder that holds the port of the server of this name, then the TCP port
+        /// that its -x asked for, if any.
         /// </summary>
         internal static string GetServerRecordPath(string serverName)
         {
@@ -135,14 +139,21 @@ namespace iAnywhere.Data.AsaClient
         }
 
         /// <summary>
-        /// A connection to the running server of this name, or null when none answers.
+        /// A connection to the running server of this name, or null when none answers (on networkPort,
+        /// when that is given).
         /// </summary>
-        internal static TcpClient FindServer(string serverName)
+        internal static TcpClient FindServer(string serverName, string networkPort = null)
         {
             TcpClient client = new TcpClient();
             try
             {
-                client.Connect(IPAddress.Loopback, int.Parse(File.ReadAllText(GetServerRecordPath(serverName))));
+                string[] ports = File.ReadAllText(GetServerRecordPath(serverName)).Split(' ');
+                if (networkPort != null && (ports.Length < 2 || ports[1] != networkPort))
+                {
+                    client.Close();
+                    return null;
+                }
+                client.Connect(IPAddress.Loopback, int.Parse(ports[0]));
                 return client;
             }
             catch (Exception e) when (e is IOException || e is SocketException || e is FormatException || e is ArgumentException)
@@ -194,7 +205,7 @@ namespace iAnywhere.Data.AsaClient
         }
     }
 
-    public class AsaCommand
+    public class AsaCommand : IDisposable
     {
         private readonly string m_commandText;
         private readonly AsaConnection m_connection;
@@ -209,6 +220,13 @@ namespace iAnywhere.Data.AsaClient
         {
             m_connection.Request(m_commandText);
             return 0;
+        }
+
+        /// <summary>
+        /// A command holds nothing of its own to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

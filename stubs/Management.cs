@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private const string TOTAL_MEMORY_QUERY = "Select TotalPhysicalMemory from Win32_ComputerSystem";
 
@@ -26,9 +26,16 @@ namespace System.Management
             ulong totalPhysicalMemory = ulong.Parse(memTotal.Groups[1].Value) * 1024;
             return new ManagementObjectCollection(new ManagementBaseObject("TotalPhysicalMemory", totalPhysicalMemory));
         }
+
+        /// <summary>
+        /// The searcher, its results and their enumerator hold no handles here: nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection
+    public class ManagementObjectCollection : IDisposable
     {
         private readonly ManagementBaseObject[] m_objects;
 
@@ -42,7 +49,11 @@ namespace System.Management
             return new ManagementObjectEnumerator(m_objects);
         }
 
-        public class ManagementObjectEnumerator
+        public void Dispose()
+        {
+        }
+
+        public class ManagementObjectEnumerator : IDisposable
         {
             private readonly ManagementBaseObject[] m_objects;
             private int m_index = -1;
@@ -55,6 +66,10 @@ namespace System.Management
             public bool MoveNext()
             {
                 return ++m_index < m_objects.Length;
+            }
+
+            public void Dispose()
+            {
             }
 
             public ManagementBaseObject Current

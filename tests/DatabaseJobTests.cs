@@ -73,6 +73,18 @@ namespace QBLanShareSvc.Tests
         }
 
         [Fact]
+        public void NetworkServer_OnTheConfiguredPort_IsNamedToClientsAndStopped()
+        {
+            string serverLog = LogServerMessages("PrimaryServerN", "PortNumber=10180");
+            CompanyFileService.SetSharingMode(true);
+
+            Assert.Contains("port=10180)", m_service.GetCompanyFileOpenInfo(CompanyFile("a.qbw", "log")));
+            Assert.Contains("port=10180)", File.ReadLines(serverLog).First());
+            DBServer.StopServer(ServerType.PrimaryServer, ServerHostingMode.NetworkServerMode);
+            Assert.False(ServerRuns("QB_" + Dns.GetHostName() + "_17"));
+        }
+
+        [Fact]
         public void OpenInfo_TranslatesAUncPathThroughTheSambaShare()
         {
             string file = CompanyFile("a.qbw", "log");
@@ -80,7 +92,7 @@ namespace QBLanShareSvc.Tests
 
             Assert.Contains(";DBF=" + m_folder + @"\a.qbw;", m_service.GetCompanyFileOpenInfo(@"\\" + Dns.GetHostName() + @"\company\a.qbw"));
             QBServerException error = Assert.Throws<QBServerException>(() => m_service.GetCompanyFileOpenInfo(@"\\host\other\a.qbw"));
-            Assert.Equal(LanShareError.FcsError, error.LanShareError);
+            Assert.Equal(LanShareError.InvalidFilePath, error.LanShareError);
         }
 
         [Fact]
@@ -156,6 +168,7 @@ namespace QBLanShareSvc.Tests
             DBServer.StartServer(ServerType.UtilityDBServer, ServerHostingMode.PersonalServerMode, null);
 
             Assert.EndsWith(" -tl 45", File.ReadLines(serverLog).First());
+            Assert.Contains(" -ch 8M -c 4M ", File.ReadLines(serverLog).First());
         }
 
         /// <summary>

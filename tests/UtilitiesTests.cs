@@ -18,6 +18,7 @@ namespace QBLanShareSvc.Tests
                 Assert.Equal("a=b", Utilities.GetValueFromINIFile("SECTION", "KEY", iniFile));
                 Assert.Equal("a=b", Utilities.GetValueFromINIFile("[section]", "Key", iniFile));
                 Assert.Null(Utilities.GetValueFromINIFile("SECTION", "Late", iniFile));
+                Assert.Null(Utilities.GetValueFromINIFile("OTHER", "Count", iniFile));
                 Assert.Null(Utilities.GetValueFromINIFile("SECTION", "Key", iniFile + ".missing"));
                 Assert.Throws<ArgumentException>(() => Utilities.GetValueFromINIFile("[SECTION", "Key", iniFile));
                 Assert.Equal(7, Utilities.GetIntValueFromINIFile("SECTION", "Count", iniFile));

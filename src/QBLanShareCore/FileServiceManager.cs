@@ -95,6 +95,11 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
             }
             catch (QBServerException lanShareException)
             {
+                // A path that the converter rejects is reported as it is; only a failure of the lookup becomes FcsError.
+                if (lanShareException.LanShareError == LanShareError.InvalidFilePath)
+                {
+                    throw;
+                }
                 string exceptionMsg = string.Format(m_kFcsError, lanShareException.LanShareError);
                 throw new QBServerException(exceptionMsg, LanShareError.FcsError);
             }
@@ -182,7 +187,9 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
             {
                 serverName = DBServer.GetServerName(ServerType.PrimaryServer, ServerHostingMode.NetworkServerMode);
                 string connString = s_SHARING_MODE_CONN_STRING;
-                openInfo = string.Format(connString, localPath, System.Net.Dns.GetHostName(), m_kDatabaseServerPortNumber, serverName, hash);
+                // Clients get the port that the network server listens on: the PortNumber from the ini file, or else the default.
+                string portNumber = Utilities.GetValueFromINIFile(DBServer.DBSERVER_INI_SECTION, DBServer.DBSERVER_INI_KEY_PORT, Utilities.GetLogFileLocation() + QBLANSHARE_INI_FILE);
+                openInfo = string.Format(connString, localPath, System.Net.Dns.GetHostName(), portNumber ?? m_kDatabaseServerPortNumber, serverName, hash);
 			}
             else
             {
@@ -277,6 +284,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
             string localPath = GetLocalPathFromUNC(companyFileUncPath);
             ValidateFileAccessPermission(localPath);
 			FileMetaData metaData = new FileMetaData();
+			string metaDataFileName = null;
 			try
 			{
 			    //startup the metadata server
@@ -285,17 +293,20 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
 				string appInfo = String.Format(METADATA_APPINFO, newR);
 				string metaFileWithNoPath = Path.GetFileName(localPath);
 				string metaFilePath = Path.GetDirectoryName(localPath);
-				string metaDataFileName = String.Format(METADATA_FILE_WITH_PATH, metaFilePath, metaFileWithNoPath, appInfo);
+				metaDataFileName = String.Format(METADATA_FILE_WITH_PATH, metaFilePath, metaFileWithNoPath, appInfo);
 
 				ConnectAsMetaData(localPath, newR);
 				metaData = ReadMetaDataFromIniFile(metaDataFileName);
-                //Stop the metadata server
-                DBServer.StopServer(ServerType.ReadOnlyServer, ServerHostingMode.PersonalServerMode);
-				DeleteMtaFile(metaDataFileName);
 			}
 			catch(Exception e)
 			{
                 throw new QBServerException(m_kExpMsgMetadata, e, LanShareError.MetadataError);
+			}
+			finally
+			{
+                //Stop the metadata server and remove the metadata file, whether or not it was read
+                DBServer.StopServer(ServerType.ReadOnlyServer, ServerHostingMode.PersonalServerMode);
+				DeleteMtaFile(metaDataFileName);
 			}
 			return metaData;
 		}
@@ -369,6 +380,8 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
                     //For localhost connection, the above statement does not throw exception. Test for connection BE_STATE_Open is True, raise exception
                     if (System.Data.ConnectionState.Open == metaDataConn.State)
                     {
+                        metaDataConn.Close();
+                        metaDataConn.Dispose();
                         throw new QBServerException("Successful metadata login", LanShareError.MetadataSuccessfulLoginError);
                     }
                 }
@@ -386,9 +399,10 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
                         string traceString = string.Format("Metadata login successful for the file {0}", companyFileWithPath);
                         Logger.Log(SpcfLevel.Info, traceString);
                     }
-                    else if (asaAException.NativeError == -816)
+                    else if (asaAException.NativeError == -816 && retryCounter < 5)
                     {
-                        
+                        // Counted with the other retries: once they are spent, the error goes on below.
+                        ++retryCounter;
                         retryConnection = true;
                             // Network server is not ready  Connect to remote server
                             metadataConnStr = string.Format(ConnString, newR, "metadata_user", "metadata_pwd", companyFileWithPath, DBServer.GetPrimaryNetworkServerName(), newR, hash);

@@ -46,7 +46,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
             public string lpUniversalName; 
         }; 
  
-        [DllImport("mpr.dll", EntryPoint = "WNetGetUniversalName")] 
+        [DllImport("mpr.dll", EntryPoint = "WNetGetUniversalName", CharSet = System.Runtime.InteropServices.CharSet.Auto)] 
         private static extern int WNetGetUniversalName(string lpLocalPath, 
             int dwInfoLevel, 
             ref UNIVERSAL_NAME_INFO lpBuffer, 
@@ -176,6 +176,11 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
             if (rValue == NO_ERROR) 
             { 
                 uncPath.Append(unf.lpUniversalName); 
+            }
+            else
+            {
+                // A path that is not on a network drive, or a failed lookup, has no UNC path.
+                return StatusCode.InvalidPath;
             }
             
             return StatusCode.Success;

@@ -26,7 +26,9 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
         {
             bool checkGuestUser = false;
             WindowsIdentity identity = WindowsIdentity.GetCurrent();
-            string userName = identity.Name; 
+            // The name comes as DOMAIN\user or MACHINE\user: only the user part is compared.
+            string userName = identity.Name.Substring(identity.Name.LastIndexOf('\\') + 1); 
+            identity.Dispose();
             if (userName == s_QBLANSHARE_SERVICE_USER)
             {
                 //We want to check permission for 'Guest' account too

@@ -21,7 +21,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
         private const string QBLANSHARE_DIR = "QBLanService";
         /// <summary>
         /// Capacity in characters handed to GetShortPathName; a short path needing more room leaves
-        /// the call's result larger than this.
+        /// the buffer unfilled and the call's result at least this.
         /// </summary>
         private const int SHORT_FILE_PATH_BUFFER = 256;
         /// <summary>
@@ -62,11 +62,12 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
             string retVal = null;
 
             // Only FileNotFoundException is caught here; a malformed section name throws
-            // ArgumentException out of this method.
+            // ArgumentException out of this method, after the finally block closes the file.
+            StreamReader fileReader = null;
             try
             {
                 //Open the INI file
-                StreamReader fileReader = new StreamReader(fileName);
+                fileReader = new StreamReader(fileName);
 
                 // verify the section string passed is valid
                 string sectionStr = GetValidSectionString(section);
@@ -82,8 +83,8 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
                     // or until we hit the next section header
                     if (currentLine.ToUpper() == sectionStr.ToUpper())
                     {
-                        // Scans only the lines after the matched header; the first empty line or
-                        // the end of file ends the search.
+                        // Scans only the lines after the matched header; the first empty line, the
+                        // next section header or the end of file ends the search.
                         while (fileReader.Peek() != INVALID_INT_RETURN_VALUE)
                         {
                             // Read in the current file line
@@ -98,12 +99,18 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
                                 break;
                             }
 
+                            // a new section header ends the search too: the key is not in
+                            // the requested section
+                            if (currentLine[0] == '[' && currentLine[currentLine.Length - 1] == ']')
+                            {
+                                break;
+                            }
+
                             // if this is not a new section header
                             // check for our Key value
                             if (currentLine[0] != '[' && currentLine[currentLine.Length - 1] != ']')
                             {
-                                // A line with no '=' gives a one-element array, and indexing [1]
-                                // on a matching key then throws IndexOutOfRangeException.
+                                // A line with no '=' gives a one-element array: its key has no value.
                                 string[] keyStrings = currentLine.Split('=');
 
                                 // Key and section matching ignore case but not surrounding spaces,
@@ -112,7 +119,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
                                 {
                                     // the key was found, check to see if it has
                                     // a value assigned to it, then return it
-                                    if (keyStrings[1] != null && keyStrings[1] != "")
+                                    if (keyStrings.Length > 1 && keyStrings[1] != null && keyStrings[1] != "")
                                     {
                                         // handle the special case where
                                         // the key value itself contains an '='
@@ -150,16 +157,20 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
                         break;
                     }
                 }
-                // Close the INI file
-                fileReader.Close();
             }
             catch (FileNotFoundException)
             {
                 // Do nothing now, just return null from the function call
             }
+            finally
+            {
+                // Close the INI file
+                if (fileReader != null)
+                {
+                    fileReader.Close();
+                }
+            }
 
-            // The reader is not closed when an exception other than FileNotFoundException escapes
-            // the loop.
             return retVal;
         }
 
@@ -452,11 +463,10 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
 
             // Call the windows short path function
             uint result = GetShortPathName(tempLongPathString, shortFilePathString, bufferSize);
-            // Zero means the call failed; the long path is returned unchanged.
-            if (result != 0)
+            // Zero means the call failed, and a result not below the buffer size means the short
+            // path did not fit; either way the long path is returned unchanged.
+            if (result != 0 && result < bufferSize)
             {
-                // A result above the buffer size means the path did not fit, and the buffer
-                // contents are still used.
                 tempLongPathString = shortFilePathString.ToString();
             }
             return tempLongPathString;

@@ -1,8 +1,9 @@
 // Stand-in for the database server, a whole database engine that can't be had; built once and placed
 // beside the service as QBDBMgr.exe (personal) and QBDBMgrN.exe (network). It serves the client
 // stand-in (stubs/AsaClient.cs) on a free loopback port that it records under its name.
-// Switches: -n NAME, -r (read-only), -f (write a missing or empty log), -o FILE (append messages);
-// every other switch is accepted and ignored. A stand-in database is a text file whose first line is
+// Switches: -n NAME, -r (read-only), -f (write a missing or empty log), -o FILE (append messages),
+// -x tcpip(...;port=N) (recorded, so that a client that asks for TCP port N finds this server); every
+// other switch is accepted and ignored. A stand-in database is a text file whose first line is
 // DATABASE_SIGNATURE and whose other lines are key=value pairs; its log is FILE.TLG.
 using System;
 using System.Collections.Generic;
@@ -30,6 +31,7 @@ namespace QBDBMgr
 
         private static string s_serverName;
         private static string s_messageFile;
+        private static string s_networkPort;
         private static bool s_readOnly;
         private static bool s_writeMissingLog;
         private static TcpListener s_listener;
@@ -46,6 +48,7 @@ namespace QBDBMgr
                     case "-o": s_messageFile = args[++i]; break;
                     case "-r": s_readOnly = true; break;
                     case "-f": s_writeMissingLog = true; break;
+                    case "-x": s_networkPort = Regex.Match(args[++i], @"port=(\d+)", RegexOptions.IgnoreCase).Groups[1].Value; break;
                 }
             }
             WriteMessage(Environment.CommandLine);
@@ -60,7 +63,7 @@ namespace QBDBMgr
 
             s_listener = new TcpListener(IPAddress.Loopback, 0);
             s_listener.Start();
-            File.WriteAllText(AsaConnection.GetServerRecordPath(s_serverName), ((IPEndPoint)s_listener.LocalEndpoint).Port.ToString());
+            File.WriteAllText(AsaConnection.GetServerRecordPath(s_serverName), ((IPEndPoint)s_listener.LocalEndpoint).Port + " " + s_networkPort);
             WriteMessage("Server " + s_serverName + " started");
             while (true)
             {
