@@ -8,7 +8,6 @@ using iAnywhere.Data.AsaClient;
 using System.Runtime.InteropServices;
 using System.Management;
 using System.Threading;
-using System.Text.RegularExpressions;
 using System.IO;
 using System.Reflection;
 using Intuit.Spc.Foundations.Primary.Logging;
