@@ -128,7 +128,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
             // The utility server is started here and always stopped in the finally block, whether
             // the start succeeds, is repaired or throws.
             DBServer.StartServer(ServerType.UtilityDBServer, ServerHostingMode.PersonalServerMode, null);
-            string conStr = string.Format("ENG={0};UID={1};PWD={2};DBN={3};AutoStart=NO;POOLING=FALSE", DBServer.GetServerName(ServerType.UtilityDBServer, ServerHostingMode.PersonalServerMode), "DBA", "<DBA_PASSWORD>", "UTILITY_DB");
+            string conStr = string.Format(DBServer.PING_PS_SERVER_WITHOUT_FILE_CONN_STRING, DBServer.GetServerName(ServerType.UtilityDBServer, ServerHostingMode.PersonalServerMode), DBServer.UTILITYDB_USERNAME, "<DBA_PASSWORD>", DBServer.UTILITYDB_DSN);
             // An empty connection is created here so that the finally block always has something
             // to close, even when connecting to the utility server throws.
             AsaConnection conn = new AsaConnection();

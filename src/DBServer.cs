@@ -328,7 +328,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 					// Error -103 is taken to mean the launch through ADO.NET may not have
 					// happened. A fresh ping decides whether the process has to be started
 					// directly.
-					if (Ex.NativeError == -103)
+					if (Ex.NativeError == ASAHandler.SQLE_INVALID_PASSWORD)
 					{
 						// Try pinging the server before starting the process as
 						// this seems to be a Windows 95/98 issue. Win 95/98 may not be able to 
@@ -507,13 +507,13 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 				catch (AsaException Ex)
 				{
 					// Expected Ping times out when no database is running
-					if (Ex.NativeError == -100)
+					if (Ex.NativeError == ASAHandler.SQLE_ENGINE_NOT_RUNNING)
 					{
 						Logger.Log(SpcfLevel.Warn, 
 							"Ping to " + serverInfo.serverType.ToString() + " with connection string " + obfuscatedString + " Failed!.");
 						serverPinged = false;
 					}
-					else if (Ex.NativeError == -82)
+					else if (Ex.NativeError == ASAHandler.SQLE_UNABLE_TO_START_DATABASE)
 					{
 						// Try connecting few times 
 						Logger.Log(SpcfLevel.Error, 
@@ -664,8 +664,8 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 			catch (AsaException Ex)
 			{
 				// If no database exists ignore the ping failure error
-				if ((Ex.NativeError != -100) &&
-					(Ex.NativeError != -85))
+				if ((Ex.NativeError != ASAHandler.SQLE_ENGINE_NOT_RUNNING) &&
+					(Ex.NativeError != ASAHandler.SQLE_COMMUNICATIONS_ERROR))
 				{					
 					String errorMessage = String.Format("Error stopping {0} with error code {1} ", serverType.ToString(), Ex.NativeError);
 					throw new QBServerException(errorMessage, Ex, LanShareError.ServerStopError);

@@ -361,7 +361,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
 
             //Get Connection string
             string ConnString = METADATA_CONN;
-            string metadataConnStr = string.Format(ConnString, newR, "metadata_user", "metadata_pwd", companyFileWithPath, serverName, newR, hash);
+            string metadataConnStr = string.Format(ConnString, newR, DBServer.METADATA_USERNAME, DBServer.METADATA_PASSWORD, companyFileWithPath, serverName, newR, hash);
             
             //Open Connection
             do
@@ -388,7 +388,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
                 catch (AsaException asaAException)
                 {
                     //In the case of "-103" error, we are going to assume "Row was updated by another application and data is already changed"
-                    if (asaAException.NativeError == -103)
+                    if (asaAException.NativeError == ASAHandler.SQLE_INVALID_PASSWORD)
                     {
                         if (false == System.IO.File.Exists(metaFileWithPath))
                         {
@@ -399,20 +399,20 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
                         string traceString = string.Format("Metadata login successful for the file {0}", companyFileWithPath);
                         Logger.Log(SpcfLevel.Info, traceString);
                     }
-                    else if (asaAException.NativeError == -816 && retryCounter < 5)
+                    else if (asaAException.NativeError == ASAHandler.SQLE_FILE_IN_USE && retryCounter < DBServer.SERVER_MAX_RECONNECTS)
                     {
                         // Counted with the other retries: once they are spent, the error goes on below.
                         ++retryCounter;
                         retryConnection = true;
                             // Network server is not ready  Connect to remote server
-                            metadataConnStr = string.Format(ConnString, newR, "metadata_user", "metadata_pwd", companyFileWithPath, DBServer.GetPrimaryNetworkServerName(), newR, hash);
+                            metadataConnStr = string.Format(ConnString, newR, DBServer.METADATA_USERNAME, DBServer.METADATA_PASSWORD, companyFileWithPath, DBServer.GetPrimaryNetworkServerName(), newR, hash);
                     }
                     else
                     {
                         // Check for insufficient licenses if connection cannot be recovered
                         ASAHandler.ASAConnectionErrorHandler(asaAException, companyFileWithPath);
 
-                        if (retryCounter < 5)
+                        if (retryCounter < DBServer.SERVER_MAX_RECONNECTS)
                         {
                             ++retryCounter;
                             //Attempt to connect to database
