@@ -911,7 +911,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 			String serverName = "";
 
 			// For example, PERSONAL_SERVER_NAME with lava version 17 becomes "QB_LocalServer_17".
-			serverName = String.Format(serverName1, new Object[]{LAVA_VERSION_NUM});
+			serverName = String.Format(serverName1, LAVA_VERSION_NUM);
 
 			// A machine whose host name is the formatted name gets the second name.
 			if (Dns.GetHostName() == serverName)
@@ -1178,10 +1178,6 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 		private static String GetQuietServerSwitches()
 		{
 			String serverQuietSwitches = "";
-
-			// The ini path is built here but never read, so the quiet switches are always added
-			// and cannot be turned off through the ini file.
-			String QBLanShareINIFile = Utilities.GetLogFileLocation() + QBLANSHARE_INI_FILE;
 
 			serverQuietSwitches += QUIET_SERVER_SWITCH;
 

@@ -82,10 +82,9 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
         protected string GetLocalPathFromUNC(string uncPath)
         {
             StringBuilder localPathSb = new StringBuilder();
-            PathConverter pconv = new PathConverter();
             try
             {
-                PathConverter.StatusCode errCode = pconv.GetLocalPathFromUncPath(uncPath, localPathSb);
+                PathConverter.StatusCode errCode = m_pathConverter.GetLocalPathFromUncPath(uncPath, localPathSb);
 
                 if (errCode != PathConverter.StatusCode.Success)
                 {
@@ -139,17 +138,14 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
         /// <summary>
         /// Returns the sha1 hash of a given string
         /// </summary>
-        /// <param name="Value"></param>
+        /// <param name="value"></param>
         /// <returns></returns>
-        private static string HashString(string Value)
+        private static string HashString(string value)
         {
-            
-            string value= null;
-                
             SHA1 sha = new SHA1CryptoServiceProvider();
 
             //encode the supplied string into a byte array 
-            byte [] bufferedValue = Encoding.UTF8.GetBytes(Value);
+            byte [] bufferedValue = Encoding.UTF8.GetBytes(value);
 
             //hash the encoded byte array
             byte [] hashedByteArray = sha.ComputeHash(bufferedValue);
@@ -157,11 +153,8 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
             //release the cryptoprovider
             sha.Clear();
 
-            //return the hashed string
-            value = Convert.ToBase64String(hashedByteArray);
-            
-            //remove trailing Equal signs from hash
-            return value.TrimEnd(new char[] { '=' });
+            //return the hashed string, without its trailing Equal signs
+            return Convert.ToBase64String(hashedByteArray).TrimEnd(new char[] { '=' });
             
 
         }
@@ -186,10 +179,9 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
             if (IsServerShared())
             {
                 serverName = DBServer.GetServerName(ServerType.PrimaryServer, ServerHostingMode.NetworkServerMode);
-                string connString = s_SHARING_MODE_CONN_STRING;
                 // Clients get the port that the network server listens on: the PortNumber from the ini file, or else the default.
                 string portNumber = Utilities.GetValueFromINIFile(DBServer.DBSERVER_INI_SECTION, DBServer.DBSERVER_INI_KEY_PORT, Utilities.GetLogFileLocation() + QBLANSHARE_INI_FILE);
-                openInfo = string.Format(connString, localPath, System.Net.Dns.GetHostName(), portNumber ?? m_kDatabaseServerPortNumber, serverName, hash);
+                openInfo = string.Format(s_SHARING_MODE_CONN_STRING, localPath, System.Net.Dns.GetHostName(), portNumber ?? m_kDatabaseServerPortNumber, serverName, hash);
 			}
             else
             {
@@ -360,8 +352,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
             metaFileWithPath = string.Format(METADATA_FILE_WITH_PATH, metaFilePath, metaFileWithNoPath, newR);
 
             //Get Connection string
-            string ConnString = METADATA_CONN;
-            string metadataConnStr = string.Format(ConnString, newR, DBServer.METADATA_USERNAME, DBServer.METADATA_PASSWORD, companyFileWithPath, serverName, newR, hash);
+            string metadataConnStr = string.Format(METADATA_CONN, newR, DBServer.METADATA_USERNAME, DBServer.METADATA_PASSWORD, companyFileWithPath, serverName, newR, hash);
             
             //Open Connection
             do
@@ -405,7 +396,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
                         ++retryCounter;
                         retryConnection = true;
                             // Network server is not ready  Connect to remote server
-                            metadataConnStr = string.Format(ConnString, newR, DBServer.METADATA_USERNAME, DBServer.METADATA_PASSWORD, companyFileWithPath, DBServer.GetPrimaryNetworkServerName(), newR, hash);
+                            metadataConnStr = string.Format(METADATA_CONN, newR, DBServer.METADATA_USERNAME, DBServer.METADATA_PASSWORD, companyFileWithPath, DBServer.GetPrimaryNetworkServerName(), newR, hash);
                     }
                     else
                     {
