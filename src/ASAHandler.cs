@@ -137,10 +137,10 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
                 conn = GetServerConnection(conStr);
                 string obfuscatedConStr = QBLanShareCore.Utilities.ObfuscateConnectionString(conStr);
                 Logger.Log(SpcfLevel.Debug, string.Format("Successfully connected to the UtilityDBServer with connection string {0}", obfuscatedConStr));
-                using (AsaCommand credCreateCommand = new AsaCommand(handlingCommand, conn))
+                using (AsaCommand startDatabaseCommand = new AsaCommand(handlingCommand, conn))
                 {
                     Logger.Log(SpcfLevel.Info, string.Format("Executing the -82 handling command on the file {0}", fileNameWithPath));
-                    credCreateCommand.ExecuteNonQuery();
+                    startDatabaseCommand.ExecuteNonQuery();
                 }
             }
             catch (AsaException ex)
@@ -192,8 +192,8 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 
             try
             {
-                AsaCommand stopCreateCommand = new AsaCommand(stopCommand, serverConn);
-                stopCreateCommand.ExecuteNonQuery();
+                AsaCommand stopDatabaseCommand = new AsaCommand(stopCommand, serverConn);
+                stopDatabaseCommand.ExecuteNonQuery();
             }
             catch (AsaException ex)
             {

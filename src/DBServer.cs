@@ -63,9 +63,9 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 		// Server Startup Constants
 
 		// DB Server Startup argument strings
-		private const string NETWORK_SERVER_CONN_STRING	=	"{0} -n {1} -gd ALL -gk ALL -gu ALL -gp {2}  -ch {3}M -c {4}M -ti 0 -oe {5} -x tcpip(BroadcastListener=NO;port={6})  -ec simple -ct-";
+		private const string NETWORK_SERVER_LAUNCH_STRING	=	"{0} -n {1} -gd ALL -gk ALL -gu ALL -gp {2}  -ch {3}M -c {4}M -ti 0 -oe {5} -x tcpip(BroadcastListener=NO;port={6})  -ec simple -ct-";
 		
-		private const string PERSONAL_SERVER_CONN_STRING =	"{0} -n {1} -gd ALL -gk ALL -gu ALL -gp {2}  -ch {3}M -c {4}M -ti 0 -oe {5} -x none -ct-";
+		private const string PERSONAL_SERVER_LAUNCH_STRING =	"{0} -n {1} -gd ALL -gk ALL -gu ALL -gp {2}  -ch {3}M -c {4}M -ti 0 -oe {5} -x none -ct-";
 
 		// Server connect string - startup with db file
 		private const string START_SERVER_WITH_FILE_CONN_STRING  = "UID={0};PWD={1};AutoStop=NO;StartLine={2};DBF={3};ENG={4};POOLING=FALSE";
@@ -433,10 +433,10 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 			// value of 22 or less leaves it at 22.
 			int maxPingRetryAttempt = PING_MAX_RETRY_ATTEMPTS;
 			String QBLanShareINIFile = Utilities.GetLogFileLocation() + QBLANSHARE_INI_FILE;
-			int configuredPingPRetryAttempt = Utilities.GetIntValueFromINIFile(DBSERVER_INI_SECTION, DBSERVER_INI_KEY_PING_RETRY_ATTEMPTS, QBLanShareINIFile);
-			if (configuredPingPRetryAttempt > maxPingRetryAttempt)
+			int configuredPingRetryAttempt = Utilities.GetIntValueFromINIFile(DBSERVER_INI_SECTION, DBSERVER_INI_KEY_PING_RETRY_ATTEMPTS, QBLanShareINIFile);
+			if (configuredPingRetryAttempt > maxPingRetryAttempt)
 			{
-				maxPingRetryAttempt = configuredPingPRetryAttempt;
+				maxPingRetryAttempt = configuredPingRetryAttempt;
 			}
 			return maxPingRetryAttempt;
 		}
@@ -1034,14 +1034,14 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare
 			{
 				// The -ch switch gets the maximum cache size and -c the minimum. For example,
 				// primary sizes of 64 and 128 give "-ch 128M -c 64M".
-				serverLauncherString = String.Format(NETWORK_SERVER_CONN_STRING, 
+				serverLauncherString = String.Format(NETWORK_SERVER_LAUNCH_STRING, 
 				    serverInfo.serverPath, serverInfo.serverName, serverInfo.pageSize,
 				    serverInfo.maxCacheSizeMB, serverInfo.minCacheSizeMB, 
 					serverInfo.startupErrorLogFileName, serverInfo.portNumber);
 			}
 			else
 			{
-				serverLauncherString = String.Format(PERSONAL_SERVER_CONN_STRING, 
+				serverLauncherString = String.Format(PERSONAL_SERVER_LAUNCH_STRING, 
 					serverInfo.serverPath, serverInfo.serverName, serverInfo.pageSize,
 				    serverInfo.maxCacheSizeMB, serverInfo.minCacheSizeMB, 
 					serverInfo.startupErrorLogFileName);

@@ -139,19 +139,19 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select TotalPhysicalMemory from Win32_ComputerSystem");
 
                 // PhysicalMemory is in Bytes.. Converting it to MB and to 80%
-                ulong memInMB = 0;
+                ulong memInBytes = 0;
                 ManagementObjectCollection queryResults = searcher.Get();
                 ManagementObjectCollection.ManagementObjectEnumerator queryEnum = queryResults.GetEnumerator();
                 // Assumes the WMI query returns at least one row; the first one is used.
                 queryEnum.MoveNext();
-                memInMB = Convert.ToUInt64(queryEnum.Current["TotalPhysicalMemory"]);
+                memInBytes = Convert.ToUInt64(queryEnum.Current["TotalPhysicalMemory"]);
                 // The query's handles are released as soon as the value is read.
                 queryEnum.Dispose();
                 queryResults.Dispose();
                 searcher.Dispose();
                 // Max is 80% of physical memory in MB, min is half of max. Example: 8 GiB
                 // (8589934592 bytes) gives 6553 max and 3276 min.
-                s_ESMaxCacheSizeForDB = (int)((memInMB * 80) / (100 * MB_RATE));
+                s_ESMaxCacheSizeForDB = (int)((memInBytes * 80) / (100 * MB_RATE));
                 s_ESMinCacheSizeForDB = s_ESMaxCacheSizeForDB / 2;
             }
             return s_ESMaxCacheSizeForDB;

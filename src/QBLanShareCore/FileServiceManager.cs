@@ -281,13 +281,13 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
 			{
 			    //startup the metadata server
                 DBServer.StartServer(ServerType.ReadOnlyServer, ServerHostingMode.PersonalServerMode, null);
-				string newR = System.Guid.NewGuid().ToString();
-				string appInfo = String.Format(METADATA_APPINFO, newR);
+				string uniqueRandomNumber = System.Guid.NewGuid().ToString();
+				string appInfo = String.Format(METADATA_APPINFO, uniqueRandomNumber);
 				string metaFileWithNoPath = Path.GetFileName(localPath);
 				string metaFilePath = Path.GetDirectoryName(localPath);
 				metaDataFileName = String.Format(METADATA_FILE_WITH_PATH, metaFilePath, metaFileWithNoPath, appInfo);
 
-				ConnectAsMetaData(localPath, newR);
+				ConnectAsMetaData(localPath, uniqueRandomNumber);
 				metaData = ReadMetaDataFromIniFile(metaDataFileName);
 			}
 			catch(Exception e)
@@ -345,14 +345,14 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
             bool retryConnection = false;
             int retryCounter = 0;
             string serverName= Utilities.GetMetaDataServerName();
-            string newR = String.Format(METADATA_APPINFO, uniqueRandomNumber);
+            string appInfo = String.Format(METADATA_APPINFO, uniqueRandomNumber);
             string metaFileWithNoPath = Path.GetFileName(companyFileWithPath);
             string metaFilePath = Path.GetDirectoryName(companyFileWithPath);
             string hash = HashString(companyFileWithPath);
-            metaFileWithPath = string.Format(METADATA_FILE_WITH_PATH, metaFilePath, metaFileWithNoPath, newR);
+            metaFileWithPath = string.Format(METADATA_FILE_WITH_PATH, metaFilePath, metaFileWithNoPath, appInfo);
 
             //Get Connection string
-            string metadataConnStr = string.Format(METADATA_CONN, newR, DBServer.METADATA_USERNAME, DBServer.METADATA_PASSWORD, companyFileWithPath, serverName, newR, hash);
+            string metadataConnStr = string.Format(METADATA_CONN, appInfo, DBServer.METADATA_USERNAME, DBServer.METADATA_PASSWORD, companyFileWithPath, serverName, appInfo, hash);
             
             //Open Connection
             do
@@ -376,10 +376,10 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
                         throw new QBServerException("Successful metadata login", LanShareError.MetadataSuccessfulLoginError);
                     }
                 }
-                catch (AsaException asaAException)
+                catch (AsaException asaException)
                 {
                     //In the case of "-103" error, we are going to assume "Row was updated by another application and data is already changed"
-                    if (asaAException.NativeError == ASAHandler.SQLE_INVALID_PASSWORD)
+                    if (asaException.NativeError == ASAHandler.SQLE_INVALID_PASSWORD)
                     {
                         if (false == System.IO.File.Exists(metaFileWithPath))
                         {
@@ -390,24 +390,24 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
                         string traceString = string.Format("Metadata login successful for the file {0}", companyFileWithPath);
                         Logger.Log(SpcfLevel.Info, traceString);
                     }
-                    else if (asaAException.NativeError == ASAHandler.SQLE_FILE_IN_USE && retryCounter < DBServer.SERVER_MAX_RECONNECTS)
+                    else if (asaException.NativeError == ASAHandler.SQLE_FILE_IN_USE && retryCounter < DBServer.SERVER_MAX_RECONNECTS)
                     {
                         // Counted with the other retries: once they are spent, the error goes on below.
                         ++retryCounter;
                         retryConnection = true;
                             // Network server is not ready  Connect to remote server
-                            metadataConnStr = string.Format(METADATA_CONN, newR, DBServer.METADATA_USERNAME, DBServer.METADATA_PASSWORD, companyFileWithPath, DBServer.GetPrimaryNetworkServerName(), newR, hash);
+                            metadataConnStr = string.Format(METADATA_CONN, appInfo, DBServer.METADATA_USERNAME, DBServer.METADATA_PASSWORD, companyFileWithPath, DBServer.GetPrimaryNetworkServerName(), appInfo, hash);
                     }
                     else
                     {
                         // Check for insufficient licenses if connection cannot be recovered
-                        ASAHandler.ASAConnectionErrorHandler(asaAException, companyFileWithPath);
+                        ASAHandler.ASAConnectionErrorHandler(asaException, companyFileWithPath);
 
                         if (retryCounter < DBServer.SERVER_MAX_RECONNECTS)
                         {
                             ++retryCounter;
                             //Attempt to connect to database
-                            ASAHandler.ASAConnectionErrorHandler(asaAException, companyFileWithPath);
+                            ASAHandler.ASAConnectionErrorHandler(asaException, companyFileWithPath);
                             retryConnection = true;
                         }
                         else
