@@ -20,6 +20,7 @@ namespace QBLanShareSvc.Tests
                 Assert.Null(Utilities.GetValueFromINIFile("SECTION", "Late", iniFile));
                 Assert.Null(Utilities.GetValueFromINIFile("OTHER", "Count", iniFile));
                 Assert.Null(Utilities.GetValueFromINIFile("SECTION", "Key", iniFile + ".missing"));
+                Assert.Null(Utilities.GetValueFromINIFile("SECTION", "Key", iniFile + ".missing/QBLanShare.ini"));
                 Assert.Throws<ArgumentException>(() => Utilities.GetValueFromINIFile("[SECTION", "Key", iniFile));
                 Assert.Equal(7, Utilities.GetIntValueFromINIFile("SECTION", "Count", iniFile));
                 Assert.Equal(-1, Utilities.GetIntValueFromINIFile("SECTION", "Number", iniFile));

@@ -61,7 +61,7 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
             // callers use null as "not found".
             string retVal = null;
 
-            // Only FileNotFoundException is caught here; a malformed section name throws
+            // A missing file or folder gives null; a malformed section name throws
             // ArgumentException out of this method, after the finally block closes the file.
             StreamReader fileReader = null;
             try
@@ -161,6 +161,10 @@ namespace Intuit.SYBEVAN.Platform.QBLanShare.QBLanShareCore
             catch (FileNotFoundException)
             {
                 // Do nothing now, just return null from the function call
+            }
+            catch (DirectoryNotFoundException)
+            {
+                // The folder is made at the first log line, so the file may be read before it is there
             }
             finally
             {
